@@ -349,6 +349,12 @@ public class MV_LoadModel : MonoBehaviour
     {
         Debug.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}");
         uiController.OpenFailedScreen(true,$"{obj.GetInnerException()}");
+
+        // The load is over, so another model can be chosen.
+        if (_loadModelButton != null)
+        {
+            _loadModelButton.interactable = true;
+        }
     }
 
     private void OnProgress(AssetLoaderContext assetLoaderContext, float progress)
