@@ -16,12 +16,10 @@ namespace Crosstales.FB
 {
     public struct ExtensionFilter
     {
-        public string Name;
         public string[] Extensions;
 
         public ExtensionFilter(string filterName, params string[] filterExtensions)
         {
-            Name = filterName;
             Extensions = filterExtensions;
         }
     }
