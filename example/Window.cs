@@ -81,12 +81,8 @@ public class Window
         ui.backgroundDropdown.options.AddRange(new[] { "Box", "Curved", "Simple", "Spotlight", "None" }.Select(o => new TMP_Dropdown.OptionData(o)));
         (ui.ipc, ui.isLKG, ui.environment, ui.hologramCamera, ui.rotationAmount) = (ipc, lkg, environment, hologramCamera, 2);
 
-        // The control window's loader only sends: else it would load again the model that the
-        // display window echoes back.
-        var loaderIpc = lkg ? ipc : Add<InterProcessCommunicator>("LoaderIPC");
-        loaderIpc.sendPort = sendPort;
         loader = ui.mvl = Add<MV_LoadModel>("LoadModel");
-        (loader.ipc, loader.isLkg, loader.modelHolder, loader.environment) = (loaderIpc, lkg, modelHolder, environment);
+        (loader.ipc, loader.isLkg, loader.modelHolder, loader.environment) = (ipc, lkg, modelHolder, environment);
         (loader.testNoIPC, loader.testLoadModelPath) = (modelPath != null, modelPath ?? "");
         Set(loader, "uiController", ui);
         if (lkg)

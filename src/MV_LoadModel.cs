@@ -247,10 +247,10 @@ public class MV_LoadModel : MonoBehaviour
                 SetModelActive(messageData.modelIndex);
             }
         }
-        catch
+        catch (Exception e)
         {
-            Debug.LogWarning("received message that wasn't MessageObject: \n"+message);
-            //model message wasn't a message object
+            Debug.LogWarning("received message that couldn't be handled: \n"+message+"\n"+e.Message);
+            //model message wasn't a message object, or acting on it failed
 
         }
     }
@@ -340,9 +340,13 @@ public class MV_LoadModel : MonoBehaviour
         
         uiController.ToggleLoadingPanel(UIController.LoadStatus.MODEL);
         
-        MessageModelOnload messageData = new MessageModelOnload();
-        messageData.filePath = modelPath;
-        ipc.SendData(messageData.AsMessageObjectString());
+        // Only the control window tells the other one to load, so the display window doesn't echo it back.
+        if (!isLkg)
+        {
+            MessageModelOnload messageData = new MessageModelOnload();
+            messageData.filePath = modelPath;
+            ipc.SendData(messageData.AsMessageObjectString());
+        }
     }
 
     private void OnError(IContextualizedError obj)
@@ -398,7 +402,10 @@ public class MV_LoadModel : MonoBehaviour
         }
 
 
-        importedModels.Add(assetLoaderContext.RootGameObject);
+        if (assetLoaderContext.RootGameObject != null)
+        {
+            importedModels.Add(assetLoaderContext.RootGameObject);
+        }
 
         if (!isLkg)
         {

@@ -464,12 +464,16 @@ public class UIController : MonoBehaviour
             string backgroundMessage = "BackgroundValue:" + backgroundDropdown.value.ToString();
 
             // Spotlight or none disable the z depth of the background, so we can make the slider uninteractable
+            // Colours change only when the slider's state does, so they are never darkened twice.
             if (backgroundDropdown.value == 3 || backgroundDropdown.value == 4)
             {
-                zBackgroundSlider.interactable = false;
-                DarkenImageColor(zBackgroundSlider.gameObject, true);
+                if (zBackgroundSlider.interactable)
+                {
+                    zBackgroundSlider.interactable = false;
+                    DarkenImageColor(zBackgroundSlider.gameObject, true);
+                }
             }
-            else
+            else if (!zBackgroundSlider.interactable)
             {
                 zBackgroundSlider.interactable = true;
                 DarkenImageColor(zBackgroundSlider.gameObject, false);
@@ -530,8 +534,7 @@ public class UIController : MonoBehaviour
             {
                 if (image.gameObject.name != "Background")
                 {
-                    // Each call darkens by another half toward black, so calling this twice with
-                    // true darkens more. The object named "Background" is never changed.
+                    // Darkens by half toward black. The object named "Background" is never changed.
                     image.color = Color.Lerp(image.color, Color.black, 0.5f);
                 }
             }
@@ -539,9 +542,8 @@ public class UIController : MonoBehaviour
             {
                 if (image.gameObject.name != "Background")
                 {
-                    // Lerp with t = 1 returns white outright, so this resets the colour rather
-                    // than reversing the 50% darkening above.
-                    image.color = Color.Lerp(image.color, Color.white, 1f);
+                    // Reverses the 50% darkening above, so the original colour comes back.
+                    image.color = Color.LerpUnclamped(Color.black, image.color, 2f);
                 }
             }
 

@@ -78,7 +78,10 @@ public class ViewerTests : IDisposable
     {
         Start();
         Do("import", "pick " + Model);
+        viewer.Frames(10);
         foreach (Window window in Both) AssertModelFitted(window, 0, true);
+        // Neither window loads again the model that the other one tells it of.
+        Assert.All(Both, w => Assert.Equal(1, w.loader.modelHolder.childCount));
         Assert.Equal("model", UI.modelsDropdown.options.Single().text);
         Assert.Equal(0, UI.modelsDropdown.value);
         Assert.True(UI.modelEnvironmentPanel.activeSelf);
@@ -110,6 +113,14 @@ public class ViewerTests : IDisposable
         File.Copy(Model, Path.Combine(temp, "model.txt"));
         Do("import", "pick " + Path.Combine(temp, "model.txt"));
         Assert.All(Both, w => Assert.Equal(0, w.loader.modelHolder.childCount));
+
+        // A file with no model shows the import failure, and the next import is listed alone.
+        string empty = Path.Combine(temp, "empty.gltf");
+        File.WriteAllText(empty, "{\"asset\":{\"version\":\"2.0\"}}");
+        Do("import", "pick " + empty);
+        Assert.True(UI.importFailedScreen.activeSelf);
+        Do("import", "pick " + Model);
+        Assert.Equal("model", UI.modelsDropdown.options.Single().text);
     }
 
     [Fact]

@@ -78,9 +78,13 @@ namespace TriLibCore
 
                 var context = new AssetLoaderContext { Filename = path };
                 onProgress?.Invoke(context, 1f);
-                context.RootGameObject = new GameObject(Path.GetFileNameWithoutExtension(path));
-                foreach (Gltf.Node node in model.DefaultScene.VisualChildren) AddNode(node, context.RootGameObject.transform);
-                if (model.LogicalAnimations.Count > 0)
+                // A file with no scene holds no model: the root stays null, as the callers expect.
+                if (model.DefaultScene != null)
+                {
+                    context.RootGameObject = new GameObject(Path.GetFileNameWithoutExtension(path));
+                    foreach (Gltf.Node node in model.DefaultScene.VisualChildren) AddNode(node, context.RootGameObject.transform);
+                }
+                if (model.DefaultScene != null && model.LogicalAnimations.Count > 0)
                 {
                     Animation animation = context.RootGameObject.AddComponent<Animation>();
                     foreach (Gltf.Animation gltfAnimation in model.LogicalAnimations)
