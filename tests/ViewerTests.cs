@@ -78,7 +78,6 @@ public class ViewerTests : IDisposable
     {
         Start();
         Do("import", "pick " + Model);
-        viewer.Frames(10);
         foreach (Window window in Both) AssertModelFitted(window, 0, true);
         // Neither window loads again the model that the other one tells it of.
         Assert.All(Both, w => Assert.Equal(1, w.loader.modelHolder.childCount));
