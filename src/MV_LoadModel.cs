@@ -303,8 +303,7 @@ public class MV_LoadModel : MonoBehaviour
     public void OnFileSelected(bool selected, string singleFile, string[] files)
     {
         Crosstales.Common.Util.Singleton<Crosstales.FB.FileBrowser>.Instance.OnOpenFilesComplete -= OnFileSelected;
-        string modelPath = singleFile;
-        LoadModel(modelPath);
+        LoadModel(singleFile);
     }
     #endregion
     private void LoadModel(string modelPath)
@@ -439,12 +438,8 @@ public class MV_LoadModel : MonoBehaviour
 
             if (HologramCamera.Instance != null)
             {
-                var hologramCamera = HologramCamera.Instance;
-
                 var bounds = _loadedGameObject.CalculateBounds(false);
-                var extent = bounds.extents;
-                var magnitude = extent.magnitude;
-                _loadedGameObject.transform.localScale *= (10.0f / magnitude);
+                _loadedGameObject.transform.localScale *= (10.0f / bounds.extents.magnitude);
                 bounds = _loadedGameObject.CalculateBounds(false);
                 if (!float.IsNaN(bounds.extents.magnitude))
                 {
@@ -553,8 +548,7 @@ public class MV_LoadModel : MonoBehaviour
 
                 if (animationsDropdown != null)
                 {
-                    MV_AnimationManager grab = importedModel.GetComponent<MV_AnimationManager>();
-                    grab.PopulateAnimsDropdown(animationsDropdown,ipc, isLkg);
+                    importedModel.GetComponent<MV_AnimationManager>().PopulateAnimsDropdown(animationsDropdown,ipc, isLkg);
                 }
 
                 animationsFound = importedModel.GetComponent<MV_AnimationManager>().animComponent != null;
