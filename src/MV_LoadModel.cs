@@ -283,8 +283,6 @@ public class MV_LoadModel : MonoBehaviour
                 "fbx", "obj", "gltf", "glb", "stl", "ply", "3mf", "dae", "zip"
             };
 
-            var extensionsSingle = new ExtensionFilter("*.fbx; *.obj; *.gltf; *.glb; *.stl; *.ply; *.3mf; *.dae; *.zip;", extentions);
-
             var modelFilter = new ExtensionFilter("", extentions);
 
             Crosstales.Common.Util.Singleton<Crosstales.FB.FileBrowser>.Instance.OnOpenFilesComplete += OnFileSelected;
